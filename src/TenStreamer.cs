@@ -186,7 +186,11 @@ namespace TenCreator
                     if (!ObjectType.StartsWith(SeriesStyle))
                         ObjectType = SeriesStyle + ObjectType;
                     if (chart.Series.Count <= SeriesIndex)
+                    {
                         added = AddSeries(ObjectType);
+                        if (!added)
+                            SeriesIndex--;
+                    }
                     else
                         if (ObjectType != chart[SeriesIndex].GetType().ToString())
                         {
@@ -538,7 +542,7 @@ namespace TenCreator
 
         private void CheckChartTitle(ref String line, System.IO.StreamReader reader)
         {
-            if (line.Contains("Title.Text.Strings = ("))
+            if (line.StartsWith("Title.Text.Strings = ("))
             {
                 line = reader.ReadLine();
                 line = ParseStringsDelimiters(line);
