@@ -134,7 +134,7 @@ namespace TenCreator.Tests
         public void ChartPosition()
         {
             streamer.ChartPos = true;
-            TChart chart = Convert("Left = 8\nTop = 16\nLegend.Visible = False");
+            TChart chart = Convert("Left = 8\nTop = 16");
             Assert.Equal(8, chart.Left);
             Assert.Equal(16, chart.Top);
         }

@@ -63,7 +63,7 @@ namespace Steema.TeeChart
         public int Top;
     }
 
-    /// Export and Import of a TChart: both hand on its template.
+    // Export and Import of a TChart: both hand on its template.
     public class Exchange
     {
         public readonly Template Template;
@@ -188,9 +188,9 @@ namespace Steema.TeeChart
     public class Axes
     {
         public readonly Axis Left = new Axis();
-        public readonly Axis Right = new Axis { OtherSide = true };
-        public readonly Axis Top = new Axis { Horizontal = true, OtherSide = true };
-        public readonly Axis Bottom = new Axis { Horizontal = true };
+        public readonly Axis Right = new Axis();
+        public readonly Axis Top = new Axis();
+        public readonly Axis Bottom = new Axis();
         public readonly Axis Depth = new Axis();
         public readonly Axis DepthTop = new Axis();
         public readonly List<Axis> Custom = new List<Axis>();
@@ -357,8 +357,8 @@ namespace Steema.TeeChart.Data
             this.chart = chart;
         }
 
-        /// Reads <chart><series title type><point Y X text/>..., points
-        /// directly in a series or inside its <points> element.
+        // Reads <chart><series title type><point Y X text/>..., points
+        // directly in a series or inside its <points> element.
         public void Load(String[] lines)
         {
             XmlDocument document = new XmlDocument();
