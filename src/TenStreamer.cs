@@ -22,6 +22,7 @@ namespace TenCreator
         private StringBuilder codeText1;
         private MemoryStream stream;
         private const int NoOrErrorRetValue = -1;
+        private const String PlainAssignment = @"^\w+(\.\w+|\[\d+\])*\s*=\s*(-?\d+(\.\d+)?(E[+-]?\d+)?|""([^""\\]|\\u[0-9a-f]{4})*""|\w+(\.\w+|\[\d+\])*|System\.Drawing\.Color\.FromArgb\(\d+, \d+, \d+\))$";
         public Steema.TeeChart.Styles.TreatNullsStyle NullStyle;
         public bool ChartPos;
         public ArrayList Log;
@@ -58,27 +59,34 @@ namespace TenCreator
                 bool data = false;
                 while (!reader.EndOfStream)
                 {
-                    line = reader.ReadLine();
-                    data = CheckData(line, data);
-                    while (data)
+                    try
                     {
                         line = reader.ReadLine();
                         data = CheckData(line, data);
-                        if (!data)
+                        while (data)
+                        {
                             line = reader.ReadLine();
-                    }
-                    if (!data && line.Contains("Data = {"))
-                        line = reader.ReadLine();
-                    CheckDefaultAxes(ref line);
-                    ParseWalls(ref line);
-                    CheckChartTitle(ref line, reader);
-                    CheckFunctions(ref line, reader);
-                    bool added = AddElement(line);
-                    if (!added)
-                    {
-                        added = AddElementFromLookUpTable(line);
+                            data = CheckData(line, data);
+                            if (!data)
+                                line = reader.ReadLine();
+                        }
+                        if (!data && line.Contains("Data = {"))
+                            line = reader.ReadLine();
+                        CheckDefaultAxes(ref line);
+                        ParseWalls(ref line);
+                        CheckChartTitle(ref line, reader);
+                        CheckFunctions(ref line, reader);
+                        bool added = AddElement(line);
                         if (!added)
-                            Log.Add(line);
+                        {
+                            added = AddElementFromLookUpTable(line);
+                            if (!added)
+                                Log.Add(line);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        Log.Add(line);
                     }
                 }
             }
@@ -93,9 +101,9 @@ namespace TenCreator
 
         public Stream ConvertFile(String textChartFile, String dataFile)
         {
-            Stream textChart = File.OpenRead(textChartFile);
-            Stream data = File.OpenRead(dataFile);
-            return ConvertStream(textChart, data);
+            using (Stream textChart = File.OpenRead(textChartFile))
+            using (Stream data = File.OpenRead(dataFile))
+                return ConvertStream(textChart, data);
         }
 
         private void ImportData(Stream dataFile)
@@ -121,6 +129,7 @@ namespace TenCreator
             }
             catch (Exception e)
             {
+                Log.Add(e.Message);
             }
         }
 
@@ -306,7 +315,7 @@ namespace TenCreator
                             break;
                     }
                     newLine = tempNewLine.ToString();
-                    MemoryStream outStream = ConfigureChart(newLine);
+                    MemoryStream outStream = System.Text.RegularExpressions.Regex.IsMatch(ObjectType, PlainAssignment) ? ConfigureChart(newLine) : null;
                     if (outStream != null)
                     {
                         outStream.Position = 0;
@@ -486,7 +495,7 @@ namespace TenCreator
             equivalencesHash = new System.Collections.Hashtable();
             String FilePath = "Equivalences.txt";
             StreamReader file;
-            if (File.Exists(FilePath))
+            if (File.Exists(System.Windows.Forms.Application.StartupPath + "\\" + FilePath))
             {
                 file = new StreamReader(System.Windows.Forms.Application.StartupPath + "\\" + FilePath);
             }
@@ -503,6 +512,7 @@ namespace TenCreator
                     equivalencesHash.Add(value.Trim(), key.Trim());
                 }
             }
+            file.Close();
         }
 
         private bool SearchInLookUpTable(ref String ObjectType)
@@ -546,7 +556,7 @@ namespace TenCreator
             {
                 line = reader.ReadLine();
                 line = ParseStringsDelimiters(line);
-                line = line.Replace("\")", "\"");
+                line = line.TrimEnd().TrimEnd(')');
                 line = ParseSpecialCharacters(line);
                 line = "Header.Text = " + line.Trim();
             }
@@ -703,28 +713,35 @@ namespace TenCreator
         private String ParseSpecialCharacters(String ObjectType)
         {
             ObjectType = ObjectType.Trim();
-            int value = ObjectType.IndexOf("#");
+            int value = ObjectType.LastIndexOf("#");
             while (value != -1)
             {
-                String aux = ObjectType.Substring(value + 1, 3);
-                aux = aux.Replace("\"", "");
-                int auxLength = aux.Length;
-                aux = Convert.ToChar(Convert.ToInt16(aux)).ToString();
+                if (ObjectType.Substring(0, value).Split('"').Length % 2 == 0)
+                {
+                    value = value > 0 ? ObjectType.LastIndexOf("#", value - 1) : -1;
+                    continue;
+                }
+                int auxLength = 0;
+                while (value + auxLength + 1 < ObjectType.Length && Char.IsDigit(ObjectType[value + auxLength + 1]))
+                    auxLength++;
+                String aux = "\\u" + Convert.ToInt32(ObjectType.Substring(value + 1, auxLength)).ToString("x4");
+                int newPosition = value + auxLength + 1;
+                if (newPosition < ObjectType.Length && ObjectType[newPosition] == '"')
+                    newPosition++;
                 if (value == 0)
                 {
-                    ObjectType = "\"" + ObjectType.Substring(0, value) + aux + ObjectType.Substring(value + auxLength + 2);
+                    ObjectType = "\"" + aux + ObjectType.Substring(newPosition);
                 }
                 else
                 {
                     String temp = ObjectType;
-                    ObjectType = ObjectType.Substring(0, value - 1) + aux;
-                    int newPosition = value + auxLength + 2;
+                    ObjectType = ObjectType.Substring(0, ObjectType[value - 1] == '"' ? value - 1 : value) + aux;
                     if (newPosition < temp.Length)
                     { 
                         ObjectType += temp.Substring(newPosition); 
                     }
                 }
-                value = ObjectType.IndexOf("#");
+                value = value > 0 ? ObjectType.LastIndexOf("#", value - 1) : -1;
             }
             if (!ObjectType.EndsWith("\""))
                 ObjectType += "\"";

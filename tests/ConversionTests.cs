@@ -36,14 +36,14 @@ namespace TenCreator.Tests
         [Fact]
         public void ChartSettings()
         {
-            TChart chart = Convert("Title.Text.Strings = (\n  'Ventas del a'#241'o')\nSubTitle.Text.Strings = (\n  'Sub')\nFoot.Font.Color = clRed\n"
-                + "SubTitle.Visible = False\nLeftAxis.Title.Caption = 'Euros'\nLeftAxis.Title.Font.Style = [fsBold]\n"
+            TChart chart = Convert("Title.Text.Strings = (\n  'Ventas del a'#241'o'#13#10)\nSubTitle.Text.Strings = (\n  'Sub')\nFoot.Font.Color = clRed\n"
+                + "SubTitle.Visible = False\nLeftAxis.Title.Caption = 'Euros #1'\nLeftAxis.Title.Font.Style = [fsBold]\n"
                 + "BackWall.Color = clBtnFace\nLeftWall.Color = clLtGray\nRightWall.Color = -1\nBottomWall.Color = clNone\n"
                 + "View3D = False\nView3DOptions.Elevation = 315\nLegend.Visible = False");
-            Assert.Equal("Ventas del a\u00f1o", chart.Header.Text);
+            Assert.Equal("Ventas del a\u00f1o\r\n", chart.Header.Text);
             Assert.Equal(Color.Red, chart.Footer.Font.Color);
             Assert.False(chart.SubHeader.Visible);
-            Assert.Equal("Euros", chart.Axes.Left.Title.Caption);
+            Assert.Equal("Euros #1", chart.Axes.Left.Title.Caption);
             Assert.True(chart.Axes.Left.Title.Font.Bold);
             Assert.Equal(SystemColors.Control, chart.Walls.Back.Color);
             Assert.Equal(Color.Silver, chart.Walls.Left.Color);
@@ -123,11 +123,12 @@ namespace TenCreator.Tests
         [Fact]
         public void Tools()
         {
-            TChart chart = Convert("object ChartTool1: TCursorTool\n  Active = False\nend\n"
-                + "object ChartTool2: TAnnotationTool\n  Text = 'Note'\nend");
+            TChart chart = Convert("object ChartTool1: TMarksTipTool\n  Style = smsValue\nend\n"
+                + "object ChartTool2: TCursorTool\n  Active = False\nend\nobject ChartTool3: TAnnotationTool\n  Text = 'Note'\nend");
             Assert.Equal(2, chart.Tools.Count);
             Assert.False(Assert.IsType<Steema.TeeChart.Tools.CursorTool>(chart.Tools[0]).Active);
             Assert.Equal("Note", Assert.IsType<Steema.TeeChart.Tools.Annotation>(chart.Tools[1]).Text);
+            Assert.Contains("Style = smsValue", streamer.Log.ToArray());
         }
 
         [Fact]

@@ -12,7 +12,16 @@ namespace TenCreator.Tests
         {
             String samples = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../samples/");
             String ten = Path.GetTempFileName();
-            Program.Main(new String[] { samples + "chart.tee", samples + "chart.xml", ten });
+            String folder = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            try
+            {
+                Program.Main(new String[] { samples + "chart.tee", samples + "chart.xml", ten });
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(folder);
+            }
             TChart chart = new TChart();
             using (FileStream file = File.OpenRead(ten))
             {
