@@ -505,11 +505,11 @@ namespace TenCreator
             {
                 String line = file.ReadLine();
                 int position = line.IndexOf(",");
-                String value = line.Substring(0, position);
-                String key = line.Substring(position + 1);
-                if (equivalencesHash[value] == null)
+                String key = line.Substring(0, position);
+                String value = line.Substring(position + 1);
+                if (equivalencesHash[key] == null)
                 {
-                    equivalencesHash.Add(value.Trim(), key.Trim());
+                    equivalencesHash.Add(key.Trim(), value.Trim());
                 }
             }
             file.Close();
