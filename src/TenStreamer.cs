@@ -562,33 +562,33 @@ namespace TenCreator
             }
         }
 
-        private void CheckDefaultAxes(ref String p)
+        private void CheckDefaultAxes(ref String line)
         {
-            p = p.Trim();
-            if (p.StartsWith("BottomAxis"))
-                p = p.Replace("BottomAxis", "Axes.Bottom");
-            if (p.StartsWith("LeftAxis"))
-                p = p.Replace("LeftAxis", "Axes.Left");
-            if (p.StartsWith("RightAxis"))
-                p = p.Replace("RightAxis", "Axes.Right");
-            if (p.StartsWith("TopAxis"))
-                p = p.Replace("TopAxis", "Axes.Top");
-            if (p.StartsWith("DepthAxis"))
-                p = p.Replace("DepthAxis", "Axes.Depth");
-            if (p.StartsWith("DepthTopAxis"))
-                p = p.Replace("DepthTopAxis", "Axes.DepthTop");
+            line = line.Trim();
+            if (line.StartsWith("BottomAxis"))
+                line = line.Replace("BottomAxis", "Axes.Bottom");
+            if (line.StartsWith("LeftAxis"))
+                line = line.Replace("LeftAxis", "Axes.Left");
+            if (line.StartsWith("RightAxis"))
+                line = line.Replace("RightAxis", "Axes.Right");
+            if (line.StartsWith("TopAxis"))
+                line = line.Replace("TopAxis", "Axes.Top");
+            if (line.StartsWith("DepthAxis"))
+                line = line.Replace("DepthAxis", "Axes.Depth");
+            if (line.StartsWith("DepthTopAxis"))
+                line = line.Replace("DepthTopAxis", "Axes.DepthTop");
         }
 
-        private void ParseWalls(ref String p)
+        private void ParseWalls(ref String line)
         {
-            if (p.Contains("BottomWall"))
-                p = p.Replace("BottomWall", "Walls.Bottom");
-            if (p.Contains("LeftWall"))
-                p = p.Replace("LeftWall", "Walls.Left");
-            if (p.Contains("RightWall"))
-                p = p.Replace("RightWall", "Walls.Right");
-            if (p.Contains("BackWall"))
-                p = p.Replace("BackWall", "Walls.Back");
+            if (line.Contains("BottomWall"))
+                line = line.Replace("BottomWall", "Walls.Bottom");
+            if (line.Contains("LeftWall"))
+                line = line.Replace("LeftWall", "Walls.Left");
+            if (line.Contains("RightWall"))
+                line = line.Replace("RightWall", "Walls.Right");
+            if (line.Contains("BackWall"))
+                line = line.Replace("BackWall", "Walls.Back");
         }
         #endregion
         
@@ -830,12 +830,12 @@ namespace TenCreator
             return ObjectType;
         }
 
-        private void GetObjectStyle(ref String tmpObject, String tmp)
+        private void GetObjectStyle(ref String ObjectType, String ObjectKind)
         {
-            if (tmpObject.EndsWith(tmp))
+            if (ObjectType.EndsWith(ObjectKind))
             {
-                tmpObject = tmpObject.Replace(tmp, "");
-                CurrentObject = tmp;
+                ObjectType = ObjectType.Replace(ObjectKind, "");
+                CurrentObject = ObjectKind;
             }
         }
 
