@@ -155,19 +155,19 @@ namespace TenCreator
             }
             else
             {
-                String OriginalObject = ObjectType;
-                String[] temp = SplitPropertyAndValue(ObjectType);
-                if (temp.Length >= 2)
+                String OriginalLine = ObjectType;
+                String[] parts = SplitPropertyAndValue(ObjectType);
+                if (parts.Length >= 2)
                 {
-                    if (SearchInLookUpTable(ref temp[0]) && SearchInLookUpTable(ref temp[1]))
+                    if (SearchInLookUpTable(ref parts[0]) && SearchInLookUpTable(ref parts[1]))
                     {
-                        ObjectType = temp[0] + "=" + temp[1];
+                        ObjectType = parts[0] + "=" + parts[1];
                         return AddElementToChart(ObjectType);
                     }
-                    temp = SplitPropertyAndValue(OriginalObject);
-                    if(SearchInLookUpTable(ref temp[0]) || SearchInLookUpTable(ref temp[1]))
+                    parts = SplitPropertyAndValue(OriginalLine);
+                    if(SearchInLookUpTable(ref parts[0]) || SearchInLookUpTable(ref parts[1]))
                     {
-                        ObjectType = temp[0] + "=" + temp[1];
+                        ObjectType = parts[0] + "=" + parts[1];
                         return AddElementToChart(ObjectType);
                     }
                 }
@@ -595,12 +595,12 @@ namespace TenCreator
         #region Parsers
         private String[] SplitPropertyAndValue(String ObjectType)
         {
-            String[] temp = ObjectType.Split('=');
-            for (int i = 0; i < temp.Length; i++)
+            String[] parts = ObjectType.Split('=');
+            for (int i = 0; i < parts.Length; i++)
             {
-                temp[i] = temp[i].Trim();
+                parts[i] = parts[i].Trim();
             }
-            return temp;
+            return parts;
         }
 
         private String ParseBoldFont(String ObjectType)
@@ -684,11 +684,11 @@ namespace TenCreator
             if (ObjectType.Contains("= Series"))
             {
                 int end = ObjectType.IndexOf("=");
-                int temp = ObjectType.IndexOf(".");
+                int dot = ObjectType.IndexOf(".");
                 String seriesName;
-                if (temp != -1)
+                if (dot != -1)
                 {
-                    seriesName = ObjectType.Substring(end + 1, temp - (end + 1)).Trim();
+                    seriesName = ObjectType.Substring(end + 1, dot - (end + 1)).Trim();
                 }
                 else
                     seriesName = ObjectType.Substring(end + 1).Trim();
@@ -713,35 +713,35 @@ namespace TenCreator
         private String ParseSpecialCharacters(String ObjectType)
         {
             ObjectType = ObjectType.Trim();
-            int value = ObjectType.LastIndexOf("#");
-            while (value != -1)
+            int position = ObjectType.LastIndexOf("#");
+            while (position != -1)
             {
-                if (ObjectType.Substring(0, value).Split('"').Length % 2 == 0)
+                if (ObjectType.Substring(0, position).Split('"').Length % 2 == 0)
                 {
-                    value = value > 0 ? ObjectType.LastIndexOf("#", value - 1) : -1;
+                    position = position > 0 ? ObjectType.LastIndexOf("#", position - 1) : -1;
                     continue;
                 }
-                int auxLength = 0;
-                while (value + auxLength + 1 < ObjectType.Length && Char.IsDigit(ObjectType[value + auxLength + 1]))
-                    auxLength++;
-                String aux = "\\u" + Convert.ToInt32(ObjectType.Substring(value + 1, auxLength)).ToString("x4");
-                int newPosition = value + auxLength + 1;
+                int digits = 0;
+                while (position + digits + 1 < ObjectType.Length && Char.IsDigit(ObjectType[position + digits + 1]))
+                    digits++;
+                String escape = "\\u" + Convert.ToInt32(ObjectType.Substring(position + 1, digits)).ToString("x4");
+                int newPosition = position + digits + 1;
                 if (newPosition < ObjectType.Length && ObjectType[newPosition] == '"')
                     newPosition++;
-                if (value == 0)
+                if (position == 0)
                 {
-                    ObjectType = "\"" + aux + ObjectType.Substring(newPosition);
+                    ObjectType = "\"" + escape + ObjectType.Substring(newPosition);
                 }
                 else
                 {
-                    String temp = ObjectType;
-                    ObjectType = ObjectType.Substring(0, ObjectType[value - 1] == '"' ? value - 1 : value) + aux;
-                    if (newPosition < temp.Length)
+                    String previous = ObjectType;
+                    ObjectType = ObjectType.Substring(0, ObjectType[position - 1] == '"' ? position - 1 : position) + escape;
+                    if (newPosition < previous.Length)
                     { 
-                        ObjectType += temp.Substring(newPosition); 
+                        ObjectType += previous.Substring(newPosition); 
                     }
                 }
-                value = value > 0 ? ObjectType.LastIndexOf("#", value - 1) : -1;
+                position = position > 0 ? ObjectType.LastIndexOf("#", position - 1) : -1;
             }
             if (!ObjectType.EndsWith("\""))
                 ObjectType += "\"";
@@ -773,12 +773,12 @@ namespace TenCreator
                 value = value.Trim();
                 try
                 {
-                    int position = Convert.ToInt32(value);
-                    if (position == -1)
+                    int colorValue = Convert.ToInt32(value);
+                    if (colorValue == -1)
                         value = " System.Drawing.Color.Black";
                     else
                     {
-                        byte[] colors = BitConverter.GetBytes(position);
+                        byte[] colors = BitConverter.GetBytes(colorValue);
                         value = colors[0] + ", " + colors[1] + ", " + colors[2];
                         value = " System.Drawing.Color.FromArgb(" + value + ")";
                     }
