@@ -256,7 +256,6 @@ namespace TenCreator
                         ObjectType = ParseAxisTitle(ObjectType);
                     ObjectType = ParseBoldFont(ObjectType);
 
-                    String newLine;
                     StringBuilder tempNewLine;
 
                     switch (ParentObject)
@@ -314,8 +313,7 @@ namespace TenCreator
                             tempNewLine.Append(";");
                             break;
                     }
-                    newLine = tempNewLine.ToString();
-                    MemoryStream outStream = System.Text.RegularExpressions.Regex.IsMatch(ObjectType, PlainAssignment) ? ConfigureChart(newLine) : null;
+                    MemoryStream outStream = System.Text.RegularExpressions.Regex.IsMatch(ObjectType, PlainAssignment) ? ConfigureChart(tempNewLine.ToString()) : null;
                     if (outStream != null)
                     {
                         outStream.Position = 0;
@@ -886,13 +884,9 @@ namespace TenCreator
         private void CreateScript(String newLine)
         {
             codeText1 = new StringBuilder();
-
-            StringBuilder CodeContent = new StringBuilder();
-            CodeContent.Append(codeHeader);
-            CodeContent.Append(newLine);
-            CodeContent.Append(codeFooter);
-
-            codeText1 = CodeContent;
+            codeText1.Append(codeHeader);
+            codeText1.Append(newLine);
+            codeText1.Append(codeFooter);
         }
 
         private int CompileAndExecuteCode()
@@ -903,9 +897,7 @@ namespace TenCreator
                 System.Reflection.Assembly entryAssem = CreateScriptEnv();
 
                 // The 'RunScript' method invokes the 'InitChart' method of the Test class.
-                int Result = RunScript(entryAssem, "InitChart");
-
-                return Result;
+                return RunScript(entryAssem, "InitChart");
             }
             catch (Exception ex)
             {
@@ -930,8 +922,7 @@ namespace TenCreator
             }
             else
             {
-                System.Reflection.Assembly CompiledAssembly = results.CompiledAssembly;
-                return CompiledAssembly;
+                return results.CompiledAssembly;
             }
         }
 
