@@ -711,14 +711,10 @@ namespace TenCreator
         private String ParseSpecialCharacters(String ObjectType)
         {
             ObjectType = ObjectType.Trim();
-            int position = ObjectType.LastIndexOf("#");
-            while (position != -1)
+            for (int position = ObjectType.LastIndexOf("#"); position != -1; position = position > 0 ? ObjectType.LastIndexOf("#", position - 1) : -1)
             {
                 if (ObjectType.Substring(0, position).Split('"').Length % 2 == 0)
-                {
-                    position = position > 0 ? ObjectType.LastIndexOf("#", position - 1) : -1;
                     continue;
-                }
                 int digits = 0;
                 while (position + digits + 1 < ObjectType.Length && Char.IsDigit(ObjectType[position + digits + 1]))
                     digits++;
@@ -739,7 +735,6 @@ namespace TenCreator
                         ObjectType += previous.Substring(newPosition); 
                     }
                 }
-                position = position > 0 ? ObjectType.LastIndexOf("#", position - 1) : -1;
             }
             if (!ObjectType.EndsWith("\""))
                 ObjectType += "\"";
